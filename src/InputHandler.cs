@@ -82,7 +82,7 @@ public class InputHandler : MonoBehaviour
         {
             menuController.ShowMenu(MenuId.MainMenu, 0);
         }
-        baseUrl = "wimfov-results.example/!apps/wimfov";
+        baseUrl = Environment.GetEnvironmentVariable("RESULTS_BASE_URL") ?? "wimfov-results.example/!apps/wimfov";
     }
 
     public void ResultDelegateMethod(MenuId id, MenuOption option, int index)
