@@ -381,7 +381,7 @@ public class InputHandler : MonoBehaviour
     void InitSession()
     {
         session.Reset(12);
-        interfaceController.SetSegment(session.Segment, storage.Segments, session.Values[storage.EyeUsed], session.Angle, true);
+        session.Angle = interfaceController.SetSegment(session.Segment, storage.Segments, session.Values[storage.EyeUsed], session.Angle, true);
         interfaceController.SetIndicatorVisibility(true, storage.EyeUsed);
     }
 
