@@ -22,11 +22,11 @@ static class Frames
         return new Scene();
     }
 
-    /// <summary>A first run taken on to the main menu.</summary>
+    /// <summary>A first run taken on to the main menu, after a frame that lets go of the keys an earlier test held.</summary>
     public static Scene MainMenu()
     {
         var scene = FirstRun();
-        scene.Play("Escape", "");
+        scene.Play("", "Escape", "");
         return scene;
     }
 
