@@ -128,7 +128,7 @@ public class Scene
         return string.Format("pose: eyes at {0} and {1} turned {2}; help at {3} turned {4}; floor at {5}, offset ({6}, {7}), scale ({8}, {9})",
             eyeObjectLeft.transform.position, eyeObjectRight.transform.position, eyeObjectLeft.transform.rotation.eulerAngles,
             helpObject.transform.position, helpObject.transform.localEulerAngles, groundObject.transform.position,
-            groundMaterial.GetFloat("_OffsetX"), groundMaterial.GetFloat("_OffsetY"), groundMaterial.GetFloat("_ScaleX"), groundMaterial.GetFloat("_ScaleY"));
+            groundMaterial.GetFloat("_OffsetX") + 0, groundMaterial.GetFloat("_OffsetY") + 0, groundMaterial.GetFloat("_ScaleX"), groundMaterial.GetFloat("_ScaleY"));
     }
 
     static string Shown(bool shown) => shown ? "shown" : "hidden";
