@@ -93,9 +93,7 @@ public class JobTests
     public void SubmittingOnlineOpensTheOwnersLinkAndLogsIt()
     {
         var port = FreePort();
-        var server = new ResultsServer(port, "YOUR_SUBMIT_KEY");
-        Task.Run(server.Run);
-        Environment.SetEnvironmentVariable("RESULTS_BASE_URL", "127.0.0.1:" + port);
+        var server = Serve(port, "YOUR_SUBMIT_KEY");
         try
         {
             File.Delete("entries.txt");
@@ -122,9 +120,7 @@ public class JobTests
     public void SubmittingOnlineAnswersServerErrorsNetworkErrorsAndRepeats()
     {
         var port = FreePort();
-        var server = new ResultsServer(port, "another key");
-        Task.Run(server.Run);
-        Environment.SetEnvironmentVariable("RESULTS_BASE_URL", "127.0.0.1:" + port);
+        var server = Serve(port, "another key");
         try
         {
             var scene = Frames.MainMenu();
@@ -138,8 +134,7 @@ public class JobTests
             scene.Play("", "Return", "Space", "Return");
             Assert.Contains("There was a network error", scene.View());
 
-            server = new ResultsServer(port, "YOUR_SUBMIT_KEY");
-            Task.Run(server.Run);
+            server = Serve(port, "YOUR_SUBMIT_KEY");
             scene.Play("", "Return", "Space", "Return");
             Assert.DoesNotContain("ERROR", scene.View());
             scene.Play("", "Return", "Space", "Return");
@@ -255,6 +250,15 @@ public class JobTests
         Assert.StartsWith("help shown:\nbackground", scene.View());
         scene.Play("ToggleHelpVisibility false");
         Assert.StartsWith("dial:", scene.View());
+    }
+
+    /// <summary>Starts the results server stand-in on the port and points the app at it.</summary>
+    static ResultsServer Serve(int port, string key)
+    {
+        var server = new ResultsServer(port, key);
+        Task.Run(server.Run);
+        Environment.SetEnvironmentVariable("RESULTS_BASE_URL", "127.0.0.1:" + port);
+        return server;
     }
 
     static int FreePort()
