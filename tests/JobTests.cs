@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -13,6 +14,8 @@ public class JobTests
     public void TheFirstRunShowsHelpAndLaterRunsTheMainMenu()
     {
         Assert.StartsWith("help shown:\n  HELP", Frames.FirstRun().View());
+        // Saved to the file that a later run loads.
+        Assert.Contains("firstrun=0", File.ReadAllLines("PlayerPrefs.txt"));
         Assert.StartsWith("help shown:\n  MAIN MENU", new Scene().View());
     }
 
@@ -42,11 +45,18 @@ public class JobTests
         scene.Play("Return", "UpArrow", "", "LeftShift UpArrow", "DownArrow");
         Assert.StartsWith("dial: angle 22, segment 0 of 16, saved [................], left eye shown, right eye hidden", scene.View());
 
-        scene.Play("UpArrow", "UpArrow", "UpArrow", "UpArrow", "UpArrow", "UpArrow", "UpArrow", "UpArrow");
+        scene.Play(Enumerable.Repeat("UpArrow", 8).ToArray());
         Assert.StartsWith("dial: angle 26,", scene.View());
-        scene.Play("", "LeftShift DownArrow", "LeftShift DownArrow", "LeftShift DownArrow", "LeftShift DownArrow", "LeftShift DownArrow", "LeftShift DownArrow", "LeftShift DownArrow", "LeftShift DownArrow");
+        // Held and then pressed again at each end of the range.
+        scene.Play(Enumerable.Repeat("LeftShift UpArrow", 22).ToArray());
+        Assert.StartsWith("dial: angle 180,", scene.View());
+        scene.Play("", "UpArrow");
+        Assert.StartsWith("dial: angle 180,", scene.View());
+        scene.Play(Enumerable.Repeat("LeftShift DownArrow", 24).ToArray());
         Assert.StartsWith("dial: angle 2,", scene.View());
-        scene.Play("", "Space");
+        scene.Play("", "DownArrow");
+        Assert.StartsWith("dial: angle 2,", scene.View());
+        scene.Play("Space");
         Assert.StartsWith("dial: angle 2, segment 0 of 16, saved [................]", scene.View());
 
         scene.SavePoints(2);
