@@ -77,7 +77,7 @@ namespace UnityEngine
     {
         public Vector3 position { get; set; }
 
-        public Quaternion rotation { get; set; } = Quaternion.Euler(0, 0, 0);
+        public Quaternion rotation { get; set; }
 
         public Quaternion localRotation
         {
