@@ -121,6 +121,7 @@ public class InputHandler : MonoBehaviour
                         PlayerPrefs.DeleteAll();
                         PlayerPrefs.Save();
                         storage.Reset();
+                        InitSession();
                         ApplySettings();
                         break;
                     case MenuOption.ActionOpenWebpage:

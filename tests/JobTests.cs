@@ -210,6 +210,7 @@ public class JobTests
         Assert.StartsWith("dial: angle 7, segment 0 of 16, saved [................]", scene.View());
         scene.Play("LeftShift UpArrow");
         Assert.StartsWith("dial: angle 17,", scene.View());
+        scene.SavePoints(9);
 
         scene.Play("Escape", "", "UpArrow", "", "UpArrow", "", "UpArrow", "", "UpArrow", "Return", "", "DownArrow", "Return");
         Assert.EndsWith("background #202020FF, floor grid shown", scene.View());
@@ -218,7 +219,7 @@ public class JobTests
             scene.Play("", "DownArrow");
         }
         scene.Play("Return");
-        Assert.Contains("segment 0 of 8,", scene.View());
+        Assert.StartsWith("dial: angle 7, segment 0 of 8, saved [........]", scene.View());
         Assert.EndsWith("background #404040FF, floor grid shown", scene.View());
         Assert.StartsWith("help shown:\n  HELP", new Scene().View());
     }
