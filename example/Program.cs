@@ -24,16 +24,18 @@ if (quit)
 
 void Print()
 {
-    if (scene.View() != view || scene.Pose() != pose)
+    string nowView = scene.View();
+    string nowPose = scene.Pose();
+    if (nowView != view || nowPose != pose)
     {
         Console.WriteLine("-- frame " + frame);
     }
-    if (scene.View() != view)
+    if (nowView != view)
     {
-        Console.WriteLine(view = scene.View());
+        Console.WriteLine(view = nowView);
     }
-    if (scene.Pose() != pose)
+    if (nowPose != pose)
     {
-        Console.WriteLine(pose = scene.Pose());
+        Console.WriteLine(pose = nowPose);
     }
 }
