@@ -83,6 +83,12 @@ public class JobTests
         scene.Play("", "Return", "UpArrow", "Return");
         Assert.Contains("> - Set background brightness >", scene.View());
         Assert.EndsWith("background #808080FF, floor grid shown", new Scene().View());
+
+        // A saved brightness past the options is highlighted and confirmed as the last one.
+        PlayerPrefs.SetInt("background", 4);
+        scene = new Scene();
+        scene.Play("DownArrow", "", "DownArrow", "Return", "", "Return");
+        Assert.EndsWith("background #000000FF, floor grid shown", scene.View());
     }
 
     [Fact]

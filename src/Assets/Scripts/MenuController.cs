@@ -280,7 +280,7 @@ namespace Assets.Scripts
             }
 
             currentMenuId = menuId;
-            this.selectedIndex = selectedIndex;
+            this.selectedIndex = Mathf.Min(selectedIndex, menuItems[menuId].options.Length - 1);
             RenderMenuText(menuId, selectedIndex);
         }
 
