@@ -42,7 +42,7 @@ public class MoveObjects : MonoBehaviour
         {
             helpTransform.position = InputTracking.GetLocalPosition(XRNode.CenterEye);
         }
-        if (updateHelpPose || Mathf.Abs(head.eulerAngles.y - helpTransform.localEulerAngles.y) > 30)
+        if (updateHelpPose || Mathf.Abs(Mathf.DeltaAngle(head.eulerAngles.y, helpTransform.localEulerAngles.y)) > 30)
         {
             helpTransform.rotation = head;
             helpTransform.localEulerAngles = new Vector3(15, helpTransform.localEulerAngles.y, 0);

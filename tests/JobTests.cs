@@ -253,6 +253,9 @@ public class JobTests
         Assert.Contains("help at (1, 1.6, 2) turned (15, 90, 0)", scene.Pose());
         scene.Play("head 1.2 1.6 2.5 130");
         Assert.Contains("help at (1.2, 1.6, 2.5) turned (15, 130, 0)", scene.Pose());
+        // Turning across north by 20 degrees keeps the help where it was.
+        scene.Play("head 1.2 1.6 2.5 350", "head 1.2 1.6 2.5 10");
+        Assert.Contains("help at (1.2, 1.6, 2.5) turned (15, 350, 0)", scene.Pose());
     }
 
     [Fact]

@@ -85,5 +85,12 @@ namespace UnityEngine
         public static float Abs(float f) => Math.Abs(f);
 
         public static float Round(float f) => MathF.Round(f);
+
+        /// <summary>The shortest turn from current to target, within -180..180 degrees.</summary>
+        public static float DeltaAngle(float current, float target)
+        {
+            float delta = ((target - current) % 360 + 360) % 360;
+            return delta > 180 ? delta - 360 : delta;
+        }
     }
 }

@@ -61,7 +61,7 @@ namespace Assets.Scripts
             }
 
             // check if we need to update rotation
-            if (updateHelpPose || Mathf.Abs(hmdRotation.eulerAngles.y - helpTransform.localEulerAngles.y) > 30)
+            if (updateHelpPose || Mathf.Abs(Mathf.DeltaAngle(hmdRotation.eulerAngles.y, helpTransform.localEulerAngles.y)) > 30)
             {
                 helpTransform.rotation = hmdRotation;
 
