@@ -499,7 +499,7 @@ public class InputHandler : MonoBehaviour
         }
         else
         {
-            var url = "http://" + baseUrl + "/submit.php";
+            var url = "https://" + baseUrl + "/submit.php";
             Debug.Log(string.Format("Values: {0}, IPD: {1}, Model: {2}, Eye: {3}", values, ipd, model, storage.EyeUsed));
             webRequestCoroutine = DoWebPostRequest(url, formData);
             StartCoroutine(webRequestCoroutine);
