@@ -581,5 +581,6 @@ public class InputHandler : MonoBehaviour
             LogToFile(formData, logEntry);
             Debug.Log(string.Format("Result from post request: {0}, length: {1}", responseText, responseText.Length));
         }
+        www.Dispose();
     }
 }

@@ -1,4 +1,5 @@
 // Stand-in for the Unity engine's web requests: a real form-urlencoded HTTP POST, sent with HttpClient.
+using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -23,7 +24,7 @@ namespace UnityEngine.Networking
     {
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         static readonly HttpClient client = new HttpClient();
         readonly HttpRequestMessage request;
@@ -51,6 +52,8 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
         public void SetRequestHeader(string name, string value) => request.Headers.TryAddWithoutValidation(name, value);
+
+        public void Dispose() => request.Dispose();
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
