@@ -38,7 +38,7 @@ namespace UnityEngine
             return new Quaternion { eulerAngles = new Vector3(Wrap(x), Wrap(y), Wrap(z)) };
         }
 
-        static float Wrap(float angle) => (angle % 360 + 360) % 360;
+        internal static float Wrap(float angle) => (angle % 360 + 360) % 360;
     }
 
     public struct Bounds
@@ -89,7 +89,7 @@ namespace UnityEngine
         /// <summary>The shortest turn from current to target, within -180..180 degrees.</summary>
         public static float DeltaAngle(float current, float target)
         {
-            float delta = ((target - current) % 360 + 360) % 360;
+            float delta = Quaternion.Wrap(target - current);
             return delta > 180 ? delta - 360 : delta;
         }
     }
