@@ -111,7 +111,7 @@ public class InputHandler : MonoBehaviour
                         menuController.ShowMenu(MenuId.Submit, storage.Submit);
                         break;
                     case MenuOption.ActionOpenLog:
-                        session.LastWebPage = 2;
+                        session.LastWebPage = OPENED_LOG;
                         Application.OpenURL(LOGFILE_URL);
                         break;
                     case MenuOption.ActionResetSession:
@@ -125,7 +125,7 @@ public class InputHandler : MonoBehaviour
                         ApplySettings();
                         break;
                     case MenuOption.ActionOpenWebpage:
-                        session.LastWebPage = 3;
+                        session.LastWebPage = OPENED_WEBPAGE;
                         Application.OpenURL(WEBPAGE_URL);
                         break;
                     case MenuOption.ActionExitApplication:
@@ -221,21 +221,21 @@ public class InputHandler : MonoBehaviour
             string text = "The application has lost focus, keyboard input will not be registered.";
             switch (session.LastWebPage)
             {
-                case 1:
+                case OPENED_RESULT:
                     text = "Entry was successfully submitted.\n\nThe result";
                     break;
-                case 2:
+                case OPENED_LOG:
                     text = "The entry log";
                     break;
-                case 3:
+                case OPENED_WEBPAGE:
                     text = "The app webpage";
                     break;
             };
-            if (session.LastWebPage != 0)
+            if (session.LastWebPage != OPENED_NONE)
             {
                 text += " has been opened in a browser on your desktop, as such this application has lost focus and will not receive keyboard input.";
             }
-            session.LastWebPage = 0;
+            session.LastWebPage = OPENED_NONE;
             menuController.ShowStatus("Lost focus", text + "\n\nClicking inside the application window will give it focus again.");
         }
     }
@@ -569,7 +569,7 @@ public class InputHandler : MonoBehaviour
             {
                 var targetUrl = "https://" + baseUrl + "?id=" + responseText;
                 logEntry = "<br/><a href =\"" + targetUrl + "\">Owner's link to the entry</a>.";
-                session.LastWebPage = 1;
+                session.LastWebPage = OPENED_RESULT;
                 session.PreviousValues = formData.values;
                 Application.OpenURL(targetUrl);
             }
