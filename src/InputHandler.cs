@@ -55,7 +55,7 @@ public class InputHandler : MonoBehaviour
     private const string KEY = "YOUR_SUBMIT_KEY";
 
     private IEnumerator webRequestCoroutine;
-    private SessionModel session = new SessionModel(12);
+    private SessionModel session = new SessionModel(InterfaceController.ANGLE_START);
     private PersistentModel storage = new PersistentModel();
     private string baseUrl;
     private MotionController motionController;
@@ -94,7 +94,7 @@ public class InputHandler : MonoBehaviour
                 switch (option)
                 {
                     case MenuOption.MenuStart:
-                        session.Reset(12);
+                        session.Reset(InterfaceController.ANGLE_START);
                         SaveSegments(DEFAULT_SEGMENTS);
                         SaveEyeUsed(DEFAULT_EYE_MODE);
                         break;
@@ -143,7 +143,7 @@ public class InputHandler : MonoBehaviour
                         menuController.ShowMenu(MenuId.MainMenu, session.MenuOption);
                         break;
                     case MenuOption.MenuStart:
-                        session.Reset(12);
+                        session.Reset(InterfaceController.ANGLE_START);
                         SaveSegments(DEFAULT_SEGMENTS);
                         SaveEyeUsed(DEFAULT_EYE_MODE);
                         break;
@@ -282,7 +282,7 @@ public class InputHandler : MonoBehaviour
             if (downDown)
             {
                 session.Angle -= interfaceController.GetAngleOffset(shiftDown);
-                if (session.Angle < 2) session.Angle = 2;
+                if (session.Angle < InterfaceController.ANGLE_MIN) session.Angle = InterfaceController.ANGLE_MIN;
                 interfaceController.SetAngle(session.Angle);
             }
             if (downHold)
@@ -292,7 +292,7 @@ public class InputHandler : MonoBehaviour
                 {
                     angleDownCount++;
                     session.Angle -= interfaceController.GetAngleOffset(shiftDown);
-                    if (session.Angle < 2) session.Angle = 2;
+                    if (session.Angle < InterfaceController.ANGLE_MIN) session.Angle = InterfaceController.ANGLE_MIN;
                     interfaceController.SetAngle(session.Angle);
                 }
             }
@@ -314,7 +314,7 @@ public class InputHandler : MonoBehaviour
                         }
                     }
                 }
-                if (session.Angle > 2)
+                if (session.Angle > InterfaceController.ANGLE_MIN)
                 {
                     session.Values[storage.EyeUsed] = interfaceController.SetValue(session.Values[storage.EyeUsed], session.Angle, session.Segment, storage.Segments);
                     bool lastSegment = session.IsOnLastSegment(actualSegments);
@@ -381,7 +381,7 @@ public class InputHandler : MonoBehaviour
 
     void InitSession()
     {
-        session.Reset(12);
+        session.Reset(InterfaceController.ANGLE_START);
         session.Angle = interfaceController.SetSegment(session.Segment, storage.Segments, session.Values[storage.EyeUsed], session.Angle, true);
         interfaceController.SetIndicatorVisibility(true, storage.EyeUsed);
     }
@@ -438,7 +438,7 @@ public class InputHandler : MonoBehaviour
 
     void SaveEyeUsed(int eyeUsed)
     {
-        session.Reset(12);
+        session.Reset(InterfaceController.ANGLE_START);
         storage.EyeUsed = eyeUsed;
         interfaceController.SetEyeUsed(storage.EyeUsed, BACKGROUND_THEMES[storage.Background].Item2);
         interfaceController.SetValuesSetFlags(session.Values[storage.EyeUsed], storage.Segments);
@@ -453,7 +453,7 @@ public class InputHandler : MonoBehaviour
         {
             int[] v = new int[actualSegments];
             Array.Copy(session.Values[0], v, actualSegments);
-            if (Array.Exists(v, i => { return i <= 2; }))
+            if (Array.Exists(v, i => { return i <= InterfaceController.ANGLE_MIN; }))
             {
                 menuController.ShowDialog("Incomplete entry", "All values need to be set to submit an entry.");
                 return;
@@ -466,7 +466,7 @@ public class InputHandler : MonoBehaviour
             int[] right = new int[actualSegments];
             Array.Copy(session.Values[1], left, actualSegments);
             Array.Copy(session.Values[2], right, actualSegments);
-            if (Array.Exists(left, i => { return i <= 2; }) || Array.Exists(right, i => { return i <= 2; }))
+            if (Array.Exists(left, i => { return i <= InterfaceController.ANGLE_MIN; }) || Array.Exists(right, i => { return i <= InterfaceController.ANGLE_MIN; }))
             {
                 menuController.ShowDialog("Incomplete entry", "All values for both eyes need to be set to submit an entry.");
                 return;

@@ -111,9 +111,9 @@ namespace Assets.Scripts
             {
                 for (var i = 0; i < segmentCount; i++)
                 {
-                    // A value of 2 or less, including the 0 of an unsaved entry, counts as not
-                    // set, matching ANGLE_MIN.
-                    if (Values[0][i] <= 2)
+                    // A value of ANGLE_MIN or less, including the 0 of an unsaved entry, counts
+                    // as not set.
+                    if (Values[0][i] <= InterfaceController.ANGLE_MIN)
                     {
                         return false;
                     }
@@ -123,11 +123,11 @@ namespace Assets.Scripts
             {
                 for (var i = 0; i < segmentCount; i++)
                 {
-                    if (Values[1][i] <= 2)
+                    if (Values[1][i] <= InterfaceController.ANGLE_MIN)
                     {
                         return false;
                     }
-                    if (Values[2][i] <= 2)
+                    if (Values[2][i] <= InterfaceController.ANGLE_MIN)
                     {
                         return false;
                     }
