@@ -303,7 +303,7 @@ public class InputHandler : MonoBehaviour
             if (inputValue)
             {
                 int actualSegments = InterfaceController.GetActualSegments(storage.Segments);
-                if (storage.EyeUsed == 0 || storage.EyeUsed == 2)
+                if (storage.EyeUsed == InterfaceController.EYE_BOTH || storage.EyeUsed == InterfaceController.EYE_RIGHT)
                 {
                     if (session.AllValuesSet(storage.EyeUsed, actualSegments))
                     {
@@ -318,7 +318,7 @@ public class InputHandler : MonoBehaviour
                 {
                     session.Values[storage.EyeUsed] = interfaceController.SetValue(session.Values[storage.EyeUsed], session.Angle, session.Segment, storage.Segments);
                     bool lastSegment = session.IsOnLastSegment(actualSegments);
-                    if (!lastSegment || storage.EyeUsed == 1)
+                    if (!lastSegment || storage.EyeUsed == InterfaceController.EYE_LEFT)
                     {
                         int lastEyeUsed = session.Segment;
                         session.Segment = ++session.Segment % InterfaceController.GetActualSegments(storage.Segments);
@@ -334,7 +334,7 @@ public class InputHandler : MonoBehaviour
             if (Input.GetKeyDown(KeyCode.Delete) || Input.GetKeyDown(KeyCode.Backspace))
             {
                 int actualSegments = InterfaceController.GetActualSegments(storage.Segments);
-                if (session.Segment > 0 || storage.EyeUsed == 2)
+                if (session.Segment > 0 || storage.EyeUsed == InterfaceController.EYE_RIGHT)
                 {
                     if (session.IsOnLastSegment(actualSegments) && session.AllValuesSet(storage.EyeUsed, actualSegments))
                     {
@@ -393,9 +393,9 @@ public class InputHandler : MonoBehaviour
 
     void SaveSegments(int segments)
     {
-        if (storage.EyeUsed == 2)
+        if (storage.EyeUsed == InterfaceController.EYE_RIGHT)
         {
-            storage.EyeUsed = 1;
+            storage.EyeUsed = InterfaceController.EYE_LEFT;
         }
         interfaceController.SetEyeUsed(storage.EyeUsed, BACKGROUND_THEMES[storage.Background].Item2);
         storage.Segments = segments;
@@ -449,7 +449,7 @@ public class InputHandler : MonoBehaviour
     {
         string values = "";
         int actualSegments = InterfaceController.GetActualSegments(storage.Segments);
-        if (storage.EyeUsed == 0)
+        if (storage.EyeUsed == InterfaceController.EYE_BOTH)
         {
             int[] v = new int[actualSegments];
             Array.Copy(session.Values[0], v, actualSegments);

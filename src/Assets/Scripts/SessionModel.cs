@@ -107,7 +107,7 @@ namespace Assets.Scripts
 
         public bool AllValuesSet(int eyeUsed, int segmentCount)
         {
-            if (eyeUsed == 0)
+            if (eyeUsed == InterfaceController.EYE_BOTH)
             {
                 for (var i = 0; i < segmentCount; i++)
                 {
