@@ -320,9 +320,9 @@ public class InputHandler : MonoBehaviour
                     bool lastSegment = session.IsOnLastSegment(actualSegments);
                     if (!lastSegment || storage.EyeUsed == InterfaceController.EYE_LEFT)
                     {
-                        int lastEyeUsed = session.Segment;
+                        int previousSegment = session.Segment;
                         session.Segment = ++session.Segment % InterfaceController.GetActualSegments(storage.Segments);
-                        storage.EyeUsed = interfaceController.FlipEyeUsedIfNeeded(session.Segment, lastEyeUsed, storage.EyeUsed, BACKGROUND_THEMES[storage.Background].Item2);
+                        storage.EyeUsed = interfaceController.FlipEyeUsedIfNeeded(session.Segment, previousSegment, storage.EyeUsed, BACKGROUND_THEMES[storage.Background].Item2);
                         session.Angle = interfaceController.SetSegment(session.Segment, storage.Segments, session.Values[storage.EyeUsed], session.Angle, true);
                     }
                     else if (lastSegment && session.AllValuesSet(storage.EyeUsed, actualSegments))
@@ -341,9 +341,9 @@ public class InputHandler : MonoBehaviour
                         session.Values[storage.EyeUsed] = interfaceController.SetValue(session.Values[storage.EyeUsed], 0, session.Segment, storage.Segments); ;
                         return;
                     }
-                    int lastEyeUsed = session.Segment;
+                    int previousSegment = session.Segment;
                     session.Segment = --session.Segment < 0 ? session.Segment + InterfaceController.GetActualSegments(storage.Segments) : session.Segment;
-                    storage.EyeUsed = interfaceController.FlipEyeUsedIfNeeded(session.Segment, lastEyeUsed, storage.EyeUsed, BACKGROUND_THEMES[storage.Background].Item2);
+                    storage.EyeUsed = interfaceController.FlipEyeUsedIfNeeded(session.Segment, previousSegment, storage.EyeUsed, BACKGROUND_THEMES[storage.Background].Item2);
                     session.Angle = interfaceController.SetSegment(session.Segment, storage.Segments, session.Values[storage.EyeUsed], session.Angle, false);
                     session.Values[storage.EyeUsed] = interfaceController.SetValue(session.Values[storage.EyeUsed], 0, session.Segment, storage.Segments);
                 }

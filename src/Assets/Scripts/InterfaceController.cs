@@ -78,15 +78,15 @@ namespace Assets.Scripts
         /// Expects <c>0 == both eyes, 1 == left eye, 2 == right eye</c>
         /// </summary>
         /// <param name="visible">If set to <c>true</c> visible.</param>
-        /// <param name="usedEye">Eye.</param>
-        public void SetIndicatorVisibility(bool visible, int usedEye)
+        /// <param name="eyeUsed">Eye.</param>
+        public void SetIndicatorVisibility(bool visible, int eyeUsed)
         {
             // The shader reads _Visible as 1 for shown and -1 for hidden.
             int visibleLeft = visible ? 1 : -1;
             int visibleRight = visible ? 1 : -1;
 
             // EYE_BOTH and any unknown value leave both indicators following the blink.
-            switch (usedEye)
+            switch (eyeUsed)
             {
                 case EYE_LEFT:
                     visibleRight = -1;
@@ -241,7 +241,7 @@ namespace Assets.Scripts
         // passing an array of values that have been set so that we can render saved states
         public void SetValuesSetFlags(int[] values, int segments)
         {
-            int test = 0;
+            int setFlags = 0;
 
             // Bit i of the mask stands for display segment i, while the saved value is looked up
             // by its mapped index; with the level at 2 the mask uses 16 bits.
@@ -252,12 +252,12 @@ namespace Assets.Scripts
                 // have we saved anything in this segment?
                 if (values[index] != 0)
                 {
-                    test |= (int)Mathf.Pow(2, i);
+                    setFlags |= (int)Mathf.Pow(2, i);
                 }
             }
 
-            materialLeft.SetInt("_SetValues", test);
-            materialRight.SetInt("_SetValues", test);
+            materialLeft.SetInt("_SetValues", setFlags);
+            materialRight.SetInt("_SetValues", setFlags);
         }
 
         public override string ToString()
