@@ -167,7 +167,7 @@ public class InputHandler : MonoBehaviour
             default:
                 Debug.Log(string.Format("No handling of {0}:{1}", id, option));
                 break;
-        };
+        }
         if (menuController.SubMenus.Contains(id) && !menuController.NoReturnToMainMenu.Contains(option) && option != MenuOption.ActionDismiss)
         {
             menuController.ShowMenu(MenuId.MainMenu, session.MenuOption);
@@ -187,7 +187,7 @@ public class InputHandler : MonoBehaviour
                 break;
             default:
                 break;
-        };
+        }
     }
 
     public void CancelDelegateMethod(MenuId id)
@@ -202,7 +202,7 @@ public class InputHandler : MonoBehaviour
                 break;
             default:
                 break;
-        };
+        }
         if (menuController.SubMenus.Contains(id))
         {
             menuController.ShowMenu(MenuId.MainMenu, session.MenuOption);
@@ -230,7 +230,7 @@ public class InputHandler : MonoBehaviour
                 case OPENED_WEBPAGE:
                     text = "The app webpage";
                     break;
-            };
+            }
             if (session.LastWebPage != OPENED_NONE)
             {
                 text += " has been opened in a browser on your desktop, as such this application has lost focus and will not receive keyboard input.";
@@ -338,7 +338,7 @@ public class InputHandler : MonoBehaviour
                 {
                     if (session.IsOnLastSegment(actualSegments) && session.AllValuesSet(storage.EyeUsed, actualSegments))
                     {
-                        session.Values[storage.EyeUsed] = interfaceController.SetValue(session.Values[storage.EyeUsed], 0, session.Segment, storage.Segments); ;
+                        session.Values[storage.EyeUsed] = interfaceController.SetValue(session.Values[storage.EyeUsed], 0, session.Segment, storage.Segments);
                         return;
                     }
                     int previousSegment = session.Segment;
