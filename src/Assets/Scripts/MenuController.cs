@@ -42,10 +42,6 @@ namespace Assets.Scripts
         // helper class for storing entries for each menu
         class MenuItem
         {
-            /// <summary>
-            /// The default empty MenuItem() keeps these strings empty and passes null options, so
-            /// RenderText and the option count must handle null options.
-            /// </summary>
             public string title = "";
             public string preText = "";
             public MenuOption[] options = new MenuOption[0];
@@ -53,6 +49,10 @@ namespace Assets.Scripts
             public int selectedIndex = 0;
             public MenuId menuId;
 
+            /// <summary>
+            /// The default empty MenuItem() keeps these strings empty and passes null options, so
+            /// RenderText and the option count must handle null options.
+            /// </summary>
             public MenuItem(string title = "", string preText = "", MenuOption[] options = null, string postText = "", int selectedIndex = 0, MenuId menuId = MenuId.None)
             {
                 this.title = title;
@@ -134,10 +134,10 @@ namespace Assets.Scripts
         } = new List<MenuId> { MenuId.Help, MenuId.Background, MenuId.Ground, MenuId.Submit };
 
         // dismiss any text entries after selection
+        // Options after which the caller does not return to the main menu; the list is only
+        // exposed here.
         public List<MenuOption> NoReturnToMainMenu
         {
-            // Options after which the caller does not return to the main menu; the list is only
-            // exposed here.
             get;
         } = new List<MenuOption> { MenuOption.MenuStart, MenuOption.MenuHelp, MenuOption.SubmitOnline, MenuOption.SubmitOffline };
 

@@ -10,11 +10,9 @@ namespace Assets.Scripts
     class PersistentModel
     {
         // Constants
+        // These strings are the stored PlayerPrefs keys. Renaming one loses values saved under the
+        // old name, which then fall back to the Reset defaults.
         const string PP_SEGMENTS = "segments";
-        /// <summary>
-        /// These strings are the stored PlayerPrefs keys. Renaming one loses values saved under the
-        /// old name, which then fall back to the Reset defaults.
-        /// </summary>
         const string PP_BACKGROUND = "background";        
         const string PP_EYEUSED = "eyeused";
         const string PP_GROUND = "ground";
